@@ -142,6 +142,11 @@ sealed class BoardHelp : Form {
 }
 
 /// <summary>
+/// The goal's steps in order; Bounty.Caption counts on the values 0 to 2.
+/// </summary>
+enum BountyStep { Find, Open, Select }
+
+/// <summary>
 /// Three-step bounty goal (Find, Open, Select) shown while pinned. Observe advances it from
 /// recognised on-screen text.
 /// </summary>

@@ -4,6 +4,12 @@ using System.Drawing.Imaging;
 using System.Runtime.InteropServices;
 
 /// <summary>
+/// The cores whose low-gauge icon shows; several can be flagged at once.
+/// </summary>
+[Flags]
+enum LowCore { None = 0, Health = 1, Stamina = 2, Eye = 4 }
+
+/// <summary>
 /// Detects low-core gauge icons as red blobs surrounded by a dark gap and a grey ring. Each blob's
 /// shape is then matched against one of three glyph outlines.
 /// </summary>

@@ -1,8 +1,11 @@
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.IO;
 using System.Linq;
+using Windows.Graphics.Imaging;
 using Windows.Media.Ocr;
+using Windows.Storage.Streams;
 
 sealed class HudText {
     public string Banner = "", Law = "", Notice = "", Actions = "", Scene = "", Objective = "", Menu = "", Result = "";
@@ -17,6 +20,40 @@ sealed class HudReader {
         // language that works is used instead.
         if (engine == null) foreach (var language in OcrEngine.AvailableRecognizerLanguages) { engine = OcrEngine.TryCreateFromLanguage(language); if (engine != null) break; }
         if (engine == null) throw new InvalidOperationException("Kein Windows-OCR-Sprachpaket");
+    }
+    /// <summary>
+    /// Reads the game view: frame when given, else the screen's area, which only counts while
+    /// window is still in front. Regions that no caller asks for stay empty, since OCR is slow.
+    /// </summary>
+    public HudText Read(Rectangle area, Rectangle mask, IntPtr window, Bitmap frame, bool scene, bool mission, bool track) {
+        using (Bitmap picture = frame != null ? new Bitmap(frame) : new Bitmap(area.Width, area.Height, PixelFormat.Format32bppArgb)) {
+            if (frame == null) {
+                using (Graphics g = Graphics.FromImage(picture)) g.CopyFromScreen(area.Location, Point.Empty, area.Size);
+                if (Native.GetForegroundWindow() != window) return null;
+            }
+            // The overlay's panel is blacked out, so its own text is never read as the game's.
+            if (!mask.IsEmpty) using (Graphics g = Graphics.FromImage(picture)) g.FillRectangle(Brushes.Black, new Rectangle(mask.X - area.X, mask.Y - area.Y, mask.Width, mask.Height));
+            Rectangle[] parts = Areas(new Rectangle(Point.Empty, picture.Size));
+            var hud = new HudText { Banner = Text(picture, parts[0]), Law = Text(picture, parts[1]), Notice = Text(picture, parts[2]), Actions = Text(picture, parts[3]) };
+            if (mission || track) hud.Objective = Text(picture, parts[4]);
+            using (Bitmap cores = picture.Clone(parts[5], PixelFormat.Format32bppArgb)) hud.Cores = CoreGauge.Read(cores, picture.Height);
+            if (scene) using (Bitmap poster = picture.Clone(parts[6], PixelFormat.Format32bppArgb)) hud.Scene = Poster.Visible(poster, picture.Height) ? "bounty-board" : "";
+            if (track) { hud.Menu = Text(picture, parts[7]); hud.Result = Text(picture, parts[8]); }
+            return hud;
+        }
+    }
+    /// <summary>
+    /// OCR of one region; waits on the engine, since Read runs on a worker thread. Lines are
+    /// joined with '\n', which callers split on.
+    /// </summary>
+    string Text(Bitmap picture, Rectangle region) {
+        using (Bitmap part = picture.Clone(region, PixelFormat.Format32bppArgb))
+        using (var stream = new InMemoryRandomAccessStream()) {
+            Stream output = stream.AsStream(); part.Save(output, ImageFormat.Png); output.Flush(); stream.Seek(0);
+            BitmapDecoder decoder = BitmapDecoder.CreateAsync(stream).GetAwaiter().GetResult();
+            using (SoftwareBitmap bitmap = decoder.GetSoftwareBitmapAsync().GetAwaiter().GetResult())
+                return string.Join("\n", engine.RecognizeAsync(bitmap).GetAwaiter().GetResult().Lines.Select(line => line.Text));
+        }
     }
     /// <summary>
     /// Fractions are relative to the captured rectangle; width and height are kept at least 1 pixel

@@ -8,6 +8,9 @@ using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 
+/// <summary>What OnlineSignals.Read recognised in one reading of the game view.</summary>
+enum OnlineCue { None, FreeMenu, SessionJoined, Form, Manage, Invitation, Joined, Waypoint, Offer, Objective, Passed, Failed }
+
 /// <summary>Ordered online setup. Structured campaign events outrank visible text.</summary>
 sealed class OnlineGuide {
     const string PlayerMenu = "Protokoll oder Spielermenü", Map = "Karte öffnen";
@@ -264,6 +267,14 @@ static partial class OnlineSignals {
         if (h.Scene == "bounty-board") return OnlineCue.FreeMenu;
         return OnlineCue.None;
     }
+}
+
+static partial class OnlineSignals {
+    /// <summary>
+    /// True when one line of the text, normalised, is one of the phrases: banners and notices
+    /// stand alone on their line, so running text that merely mentions them does not count.
+    /// </summary>
+    public static bool Exact(string text, string[] phrases) { return text.Split('\n').Select(Situation.Norm).Any(line => phrases.Contains(line)); }
 }
 
 /// <summary>
