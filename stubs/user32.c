@@ -8,6 +8,7 @@
 #include <X11/keysym.h>
 #include <pthread.h>
 #include <string.h>
+#include <unistd.h>
 
 typedef struct { int left, top, right, bottom; } RECT;
 typedef struct { int x, y; } POINT;
@@ -38,36 +39,54 @@ static Window top_level(Display *d, Window w) {
     return 0;
 }
 
+static pid_t owner(Display *d, Window w);
+
+static Window under_pointer(Display *d) {
+    Window root, parent, child, *children; int x, y, wx, wy; unsigned int mask, count; Window found = 0;
+    if (!XQueryPointer(d, DefaultRootWindow(d), &root, &child, &x, &y, &wx, &wy, &mask)) return 0;
+    if (!XQueryTree(d, root, &root, &parent, &children, &count)) return 0;
+    for (int i = (int)count - 1; i >= 0 && !found; i--) { /* top of the stack first */
+        XWindowAttributes a;
+        if (!XGetWindowAttributes(d, children[i], &a) || a.map_state != IsViewable || a.class == InputOnly) continue;
+        if (x < a.x || y < a.y || x >= a.x + a.width + 2 * a.border_width || y >= a.y + a.height + 2 * a.border_width) continue;
+        if (owner(d, children[i]) != getpid()) found = children[i];
+    }
+    if (children) XFree(children);
+    return found;
+}
+
 void *GetForegroundWindow(void) {
     pthread_mutex_lock(&lock);
     Display *d = open_display(); Window focus = 0, result = 0; int revert;
     if (d) {
         XGetInputFocus(d, &focus, &revert);
-        /* With focus following the pointer (a bare X server), the window under the pointer has the keys. */
-        if (focus == PointerRoot || focus == None) {
-            Window root, child; int rx, ry, wx, wy; unsigned int mask;
-            focus = XQueryPointer(d, DefaultRootWindow(d), &root, &child, &rx, &ry, &wx, &wy, &mask) ? child : 0;
-        }
-        result = top_level(d, focus);
+        /* With focus following the pointer (a bare X server), the window under the pointer has the
+         * keys. The pointer passes through the caller's own windows, as through the click-through,
+         * never-activated overlay on Windows; else the overlay would hide itself whenever shown
+         * under the pointer, and show again once hidden. */
+        if (focus == PointerRoot || focus == None) result = under_pointer(d);
+        else result = top_level(d, focus);
     }
     pthread_mutex_unlock(&lock);
     return (void *)result;
 }
 
+/* The process of the client that created w, through the X-Resource extension; 0 if unknown. */
+static pid_t owner(Display *d, Window w) {
+    XResClientIdSpec spec = { w, XRES_CLIENT_ID_PID_MASK };
+    long count = 0; XResClientIdValue *values = NULL; pid_t found = 0;
+    if (!w || XResQueryClientIds(d, 1, &spec, &count, &values) != Success) return 0;
+    for (long i = 0; i < count; i++) if (XResGetClientPid(&values[i]) > 0) found = XResGetClientPid(&values[i]);
+    XResClientIdsDestroy(count, values);
+    return found;
+}
+
 unsigned int GetWindowThreadProcessId(void *window, int *process) {
     pthread_mutex_lock(&lock);
-    Display *d = open_display(); unsigned int found = 0; *process = 0;
-    XResClientIdSpec spec = { (XID)window, XRES_CLIENT_ID_PID_MASK };
-    long count = 0; XResClientIdValue *values = NULL;
-    if (d && window && XResQueryClientIds(d, 1, &spec, &count, &values) == Success) {
-        for (long i = 0; i < count; i++) {
-            pid_t pid = XResGetClientPid(&values[i]);
-            if (pid > 0) { *process = pid; found = 1; }
-        }
-        XResClientIdsDestroy(count, values);
-    }
+    Display *d = open_display();
+    *process = d ? owner(d, (Window)window) : 0;
     pthread_mutex_unlock(&lock);
-    return found;
+    return *process != 0;
 }
 
 int GetClientRect(void *window, RECT *rect) {
