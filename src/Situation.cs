@@ -20,7 +20,7 @@ sealed class Situation {
 
     /// <summary>The STATUS row's words for each fact.</summary>
     static readonly Dictionary<Advice, string> Labels = new Dictionary<Advice, string> {
-        { Board, "An der Steckbrieftafel" }, { Bounty.Select, "Steckbriefauswahl offen" }, { Wanted, "Gesucht" }, { Health, "Gesundheit schwach" },
+        { Board, "An der Steckbrieftafel" }, { Bounty.Select, "Auswahl offen" }, { Wanted, "Gesucht" }, { Health, "Gesundheit schwach" },
         { Stamina, "Ausdauer schwach" }, { Eye, "Dead Eye schwach" }, { Stable, "Am Stall" }, { Horse, "Pferd braucht Pflege" } };
     static readonly string[] Towns = { "Valentine", "Rhodes", "Blackwater", "Saint Denis", "Strawberry", "Annesburg", "Armadillo", "Tumbleweed" };
 
