@@ -39,7 +39,15 @@ static Window top_level(Display *d, Window w) {
     return 0;
 }
 
-static pid_t owner(Display *d, Window w);
+/* The process of the client that created w, through the X-Resource extension; 0 if unknown. */
+static pid_t owner(Display *d, Window w) {
+    XResClientIdSpec spec = { w, XRES_CLIENT_ID_PID_MASK };
+    long count = 0; XResClientIdValue *values = NULL; pid_t found = 0;
+    if (!w || XResQueryClientIds(d, 1, &spec, &count, &values) != Success) return 0;
+    for (long i = 0; i < count; i++) if (XResGetClientPid(&values[i]) > 0) found = XResGetClientPid(&values[i]);
+    XResClientIdsDestroy(count, values);
+    return found;
+}
 
 static Window under_pointer(Display *d) {
     Window root, parent, child, *children; int x, y, wx, wy; unsigned int mask, count; Window found = 0;
@@ -69,16 +77,6 @@ void *GetForegroundWindow(void) {
     }
     pthread_mutex_unlock(&lock);
     return (void *)result;
-}
-
-/* The process of the client that created w, through the X-Resource extension; 0 if unknown. */
-static pid_t owner(Display *d, Window w) {
-    XResClientIdSpec spec = { w, XRES_CLIENT_ID_PID_MASK };
-    long count = 0; XResClientIdValue *values = NULL; pid_t found = 0;
-    if (!w || XResQueryClientIds(d, 1, &spec, &count, &values) != Success) return 0;
-    for (long i = 0; i < count; i++) if (XResGetClientPid(&values[i]) > 0) found = XResGetClientPid(&values[i]);
-    XResClientIdsDestroy(count, values);
-    return found;
 }
 
 unsigned int GetWindowThreadProcessId(void *window, int *process) {
