@@ -2,6 +2,10 @@ using System.Drawing;
 using System.Linq;
 using Xunit;
 
+// libgdiplus lays out text with pango, which crashes when two threads draw text at once; the
+// program draws only on its UI thread.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 public class ArtworkTests {
     [Fact]
     public void RenderDrawsSixDistinctCardsAndTheChip() {
