@@ -25,7 +25,7 @@ sealed class Situation {
     static readonly string[] Towns = { "Valentine", "Rhodes", "Blackwater", "Saint Denis", "Strawberry", "Annesburg", "Armadillo", "Tumbleweed" };
 
     readonly Dictionary<Advice, DateTime> seen = new Dictionary<Advice, DateTime>();
-    public Advice Current { get; private set; } = Unknown;
+    public Advice Current { get { return seen.Count == 0 ? Unknown : seen.Keys.OrderByDescending(a => a.Rank).First(); } }
     public string Location { get; private set; } = "Unbekannt";
     public bool AtBoard { get { return seen.ContainsKey(Board) || seen.ContainsKey(Bounty.Select); } }
     public string State { get { return seen.Count == 0 ? "Nichts Auffälliges" : string.Join(" · ", seen.Keys.OrderByDescending(a => a.Rank).Select(a => Labels[a])); } }
@@ -56,7 +56,6 @@ sealed class Situation {
     /// </summary>
     public void Refresh(DateTime now) {
         foreach (var fact in seen.Where(f => (now - f.Value).TotalSeconds > 10).Select(f => f.Key).ToList()) seen.Remove(fact);
-        Current = seen.Count == 0 ? Unknown : seen.Keys.OrderByDescending(a => a.Rank).First();
     }
 
     /// <summary>
