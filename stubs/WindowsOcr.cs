@@ -128,7 +128,8 @@ namespace Windows.Media.Ocr {
 
         /// <summary>A missing tesseract reads as no language at all, so HudReader reports OCR as unavailable.</summary>
         static string Run(string arguments) {
-            var start = new ProcessStartInfo("tesseract", arguments) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, CreateNoWindow = true };
+            var start = new ProcessStartInfo("tesseract", arguments) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, CreateNoWindow = true,
+                StandardOutputEncoding = System.Text.Encoding.UTF8 }; // tesseract writes UTF-8 whatever the locale
             start.EnvironmentVariables["OMP_THREAD_LIMIT"] = "1";
             try {
                 using (Process p = Process.Start(start)) {
