@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 
 /// <summary>
@@ -17,7 +20,7 @@ sealed class BoardHelp : Form {
     /// Holds the pages already visited so "Zurück" can step back. Only Go pushes onto it, so moving
     /// back never records the page being left.
     /// </summary>
-    readonly System.Collections.Generic.Stack<int> history = new System.Collections.Generic.Stack<int>();
+    readonly Stack<int> history = new Stack<int>();
     int page;
 
     /// <summary>
@@ -184,8 +187,8 @@ sealed class Bounty {
         // Matches the start of the normalised objective line, in English or German, or an exact
         // banner or notice line. Each banner and notice is split on '\n' so multi-line text is
         // checked line by line.
-        bool mission = System.Text.RegularExpressions.Regex.IsMatch(objective, @"^(capture|deliver|bring in|locate|find) (the )?bounty target(s)?\b|^(bringe?|liefere?|fange?|finde|suche|nimm|schnapp dir) (die |das |den )?(zielperson(en)?|kopfgeldziel(e)?)\b")
-            || System.Linq.Enumerable.Any(System.Linq.Enumerable.Select(System.Linq.Enumerable.SelectMany(new[] { hud.Banner, hud.Notice }, s => s.Split('\n')), Situation.Norm), line => line == "bounty mission started" || line == "kopfgeldmission gestartet" || line == "kopfgeldjagd gestartet");
+        bool mission = Regex.IsMatch(objective, @"^(capture|deliver|bring in|locate|find) (the )?bounty target(s)?\b|^(bringe?|liefere?|fange?|finde|suche|nimm|schnapp dir) (die |das |den )?(zielperson(en)?|kopfgeldziel(e)?)\b")
+            || new[] { hud.Banner, hud.Notice }.SelectMany(s => s.Split('\n')).Select(Situation.Norm).Any(line => line == "bounty mission started" || line == "kopfgeldmission gestartet" || line == "kopfgeldjagd gestartet");
         if (mission) { Pinned = false; return true; }
         // Order matters. The poster-selection prompt wins over the board prompt. The scene hint
         // only moves Find to Open and never moves a step back.
