@@ -5,14 +5,9 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 using System.IO;
-using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using Windows.Globalization;
-using Windows.Graphics.Imaging;
-using Windows.Media.Ocr;
-using Windows.Storage.Streams;
 
 internal sealed class Fieldbook : ApplicationContext {
     private readonly Icon compassIcon;
@@ -440,8 +435,8 @@ internal static class Program {
         if (args.Length == 2 && args[0] == "--render") {
             Directory.CreateDirectory(args[1]);
             for (int i = 0; i < Guide.Book.Length; i++) using (Bitmap image = Artwork.Draw(i, true, 1.5f, "F7", "F9", null))
-                image.Save(Path.Combine(args[1], i + ".png"), System.Drawing.Imaging.ImageFormat.Png);
-            using (Bitmap chip = Artwork.Draw(0, false, 1.5f, "F7", "F9", null)) chip.Save(Path.Combine(args[1], "chip.png"), System.Drawing.Imaging.ImageFormat.Png);
+                image.Save(Path.Combine(args[1], i + ".png"), ImageFormat.Png);
+            using (Bitmap chip = Artwork.Draw(0, false, 1.5f, "F7", "F9", null)) chip.Save(Path.Combine(args[1], "chip.png"), ImageFormat.Png);
             return;
         }
         bool created;

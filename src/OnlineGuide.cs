@@ -6,7 +6,6 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
-using System.Windows.Forms;
 
 /// <summary>What OnlineSignals.Read recognised in one reading of the game view.</summary>
 enum OnlineCue { None, FreeMenu, SessionJoined, Form, Manage, Invitation, Joined, Waypoint, Offer, Objective, Passed, Failed }
