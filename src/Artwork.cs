@@ -116,19 +116,19 @@ internal static class Artwork {
             Label(g, "RED DEAD ONLINE   /   FELDBUCH", "Bahnschrift", 10.8f, FontStyle.Bold, Cream, 38, 9, 303, 23);
             string title = guide.Choosing ? "Der erste gemeinsame Ritt" : guide.Finished ? "Auftrag abgeschlossen" : guide.Step.Title;
             Label(g, title, "Georgia", 23, FontStyle.Bold, Cream, 15, 40, 339, 39);
-            Fill(g, Brass, 0, 85, 366, 1);
+            Fill(g, Brass, 0, 85, Width, 1);
             if (guide.Choosing) {
                 Label(g, "WAS MÖCHTEST DU TUN?", "Bahnschrift", 11, FontStyle.Bold, Brass, 16, 99, 330, 23);
                 Label(g, "Wähle deine Rolle einmal aus. Danach folgt der Guide den erkannten Spielmenüs und Missionszielen. Mit F9 kannst du bei Bedarf weitergehen.", "Segoe UI", 14, FontStyle.Regular, Cream, 16, 126, 334, 69, false, true);
                 // The three role rows map to keys 1, 3, 2 in that order, so the cap drawn on each
                 // row differs from the array order; keys must hold at least five entries for the
                 // footer below.
-                string[] keysForIntent = { keys[1], keys[3], keys[2] };
+                string[] roleKeys = { keys[1], keys[3], keys[2] };
                 for (int i = 0; i < 3; i++) {
                     float y = 210 + i * 47;
                     Fill(g, i == 0 ? Color.FromArgb(55, 52, 41) : Color.FromArgb(41, 43, 36), 12f, y, 342, 39);
                     Label(g, OnlineGuide.Names[i], "Segoe UI", 14, FontStyle.Regular, Cream, 23f, y, 242f, 39f);
-                    Key(g, keysForIntent[i], 344f, y + 8, i == 0);
+                    Key(g, roleKeys[i], 344f, y + 8, i == 0);
                 }
             } else if (guide.Finished) {
                 Label(g, "ERSTE ONLINE-MISSION", "Bahnschrift", 11, FontStyle.Bold, Brass, 16, 101, 320, 22);
@@ -149,7 +149,7 @@ internal static class Artwork {
                 // nothing was read.
                 string body = guide.Helping ? s.Help : string.IsNullOrEmpty(guide.ObjectiveText) ? s.Instruction : "Aktuelles Ziel im Spiel\n" + guide.ObjectiveText;
                 Label(g, body, "Segoe UI", 14.3f, FontStyle.Regular, Cream, 16, 131, 334, 108, false, true);
-                Fill(g, Color.FromArgb(42, 43, 36), 0, 242, 366, 43);
+                Fill(g, Color.FromArgb(42, 43, 36), 0, 242, Width, 43);
                 float instructionKeyRight = Key(g, guide.ActiveKey(profile), 349f, 253, false);
                 Label(g, s.Action, "Segoe UI", 14, FontStyle.Regular, Cream, 16, 243, instructionKeyRight - 20, 40);
                 Label(g, guide.Helping ? "Hilfe geöffnet" : tracking, "Segoe UI", 12.7f, FontStyle.Bold, Brass, 16, 288, 334, 23);
@@ -163,7 +163,7 @@ internal static class Artwork {
             Line(g, Rule, 16, 378, 350, 378);
             Label(g, keys[0] + "  Ausblenden", "Segoe UI", 12, FontStyle.Regular, Muted, 16, 381, 150, 26);
             Label(g, keys[4] + "  Guide verlassen", "Segoe UI", 12, FontStyle.Regular, Muted, 151, 381, 199, 26, true);
-            using (Pen p = new Pen(Rule)) g.DrawRectangle(p, 0, 0, 365, 411);
+            using (Pen p = new Pen(Rule)) g.DrawRectangle(p, 0, 0, Width - 1, Height - 1);
         }
         return result;
     }
