@@ -43,7 +43,7 @@ static class CoreGauge {
             // grey text are rejected.
             if (r >= 40 && r > g * 2.6 + 8 && r > b * 2.1 + 8) mask[i] = 1;
         }
-        LowCore h = LowCore.None;
+        LowCore found = LowCore.None;
         for (int start = 0; start < mask.Length; start++) {
             if (mask[start] != 1) continue;
             // Breadth-first fill over 8-neighbours. The queue is sized to the pixel count, and
@@ -86,16 +86,16 @@ static class CoreGauge {
                 for (int yy = 0; yy < 16; yy++) for (int xx = 0; xx < 16; xx++) {
                     double px = (xx + .5) / 16, py = (yy + .5) / 16;
                     bool marked = mask[(top + (int)(py * bh)) * width + left + (int)(px * w)] != 0;
-                    bool expected1 = InGlyph(kind, px, py);
-                    if (marked || expected1) samples++;
-                    if (marked && expected1) inside++;
+                    bool inGlyph = InGlyph(kind, px, py);
+                    if (marked || inGlyph) samples++;
+                    if (marked && inGlyph) inside++;
                 }
                 double s = (double)inside / samples; if (s > score) { score = s; best = kind; }
             }
             // Flags from several icons are combined, so more than one low core can be reported at
             // once.
-            h |= best;
+            found |= best;
         }
-        return h;
+        return found;
     }
 }

@@ -123,12 +123,12 @@ sealed class OnlineGuide {
         if (Helping) { Helping = false; return; }
         // Captured before ResetSamples clears it, then restored as blocked so the cue the user
         // just stepped back from is ignored.
-        OnlineCue failure = latest;
+        OnlineCue lastCue = latest;
         // Going back from the first step returns to role choice.
         if (Index == 0) Restore(-1, 0);
         else Index--;
         ResetSamples();
-        blocked = failure;
+        blocked = lastCue;
     }
     public void ResetSamples() { blocked = candidate = latest = OnlineCue.None; misses = 0; Evidence = ObjectiveText = ""; }
 
@@ -312,16 +312,16 @@ static class Poster {
             return values;
         }
         public bool Matches(byte[] pic, int pos, int[] offsets, double threshold) {
-            double correlation = 0, plane = 0, plane2 = 0;
+            double correlation = 0, sum = 0, squares = 0;
             for (int i = 0; i < offsets.Length; i++) {
                 int value = pic[pos + offsets[i]];
-                plane += value;
-                plane2 += value * value;
+                sum += value;
+                squares += value * value;
                 correlation += value * Pattern[i];
             }
             // Variance of the sampled pixels times 96; 700 or less means a flat patch, which is
             // rejected.
-            double energy = plane2 - plane * plane / offsets.Length;
+            double energy = squares - sum * sum / offsets.Length;
             // Pattern has zero mean, so correlation already ignores the patch mean. The squared
             // test equals normalised correlation above threshold without a square root.
             return energy > 700 && correlation > 0 && correlation * correlation > threshold * threshold * energy;
@@ -357,13 +357,13 @@ static class Poster {
                 if (pic[position] < 40 || !Top.Matches(pic, position, top, .72)) continue;
                 // The bottom feature starts 26 scaled pixels left of and 116 below the top match;
                 // ±3 search steps absorb layout error.
-                int topOrigin = x - (int)(26 * poster), bottomY = y + (int)(116 * poster);
+                int bottomX = x - (int)(26 * poster), bottomY = y + (int)(116 * poster);
                 for (int dy = -3; dy <= 3; dy++)
                 for (int dx = -3; dx <= 3; dx++) {
-                    int left = topOrigin + dx * (int)step, top2 = bottomY + dy * (int)step;
+                    int left = bottomX + dx * (int)step, upper = bottomY + dy * (int)step;
                     // Candidates whose scaled template would reach the strip edge are skipped.
-                    if (left < 0 || top2 < 0 || left + (int)Math.Ceiling(Bottom.Width * poster) >= width || top2 + (int)Math.Ceiling(Bottom.Height * poster) >= height) continue;
-                    if (Bottom.Matches(pic, top2 * width + left, bottom, .60)) return true;
+                    if (left < 0 || upper < 0 || left + (int)Math.Ceiling(Bottom.Width * poster) >= width || upper + (int)Math.Ceiling(Bottom.Height * poster) >= height) continue;
+                    if (Bottom.Matches(pic, upper * width + left, bottom, .60)) return true;
                 }
             }
         }
