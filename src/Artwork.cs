@@ -14,8 +14,7 @@ internal static class Artwork {
     /// </summary>
     static readonly Bitmap Landscape = LoadArt();
     static Bitmap LoadArt() {
-        Assembly assembly = Assembly.GetExecutingAssembly();
-        using (Stream stream = assembly.GetManifestResourceStream("landscape.jpg"))
+        using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("landscape.jpg"))
         using (Image source = Image.FromStream(stream)) return new Bitmap(source);
     }
     static void Fill(Graphics g, Color c, float x, float y, float w, float h) { using (SolidBrush b = new SolidBrush(c)) g.FillRectangle(b, x, y, w, h); }

@@ -76,8 +76,7 @@ static class CoreGauge {
             // A shape must overlap its glyph by more than 72% (intersection over union) to be
             // named.
             LowCore best = LowCore.None; double score = .72;
-            LowCore[] gaugeKinds = { LowCore.Health, LowCore.Stamina, LowCore.Eye };
-            foreach (LowCore kind in gaugeKinds) {
+            foreach (LowCore kind in new[] { LowCore.Health, LowCore.Stamina, LowCore.Eye }) {
                 double ratio = (double)w / bh, expected = kind == LowCore.Stamina ? .60 : kind == LowCore.Health ? 1.13 : 1.46;
                 // Skips glyphs whose aspect ratio differs from the expected one by more than about
                 // ±28%.

@@ -360,8 +360,7 @@ internal sealed class Fieldbook : ApplicationContext {
         Bind(1, active && expanded); Bind(2, active && expanded); Bind(3, active && expanded);
         status.Text = game ? "Mit RDR2 verbunden" : preview ? "Vorschau auf dem Desktop" : "Bereit für RDR2";
 
-        Screen at = Screen.FromPoint(Cursor.Position);
-        Rectangle work = at.WorkingArea;
+        Rectangle work = Screen.FromPoint(Cursor.Position).WorkingArea;
         Native.Rect client;
         Point origin = Point.Empty;
         // The game's client area is converted to screen coordinates; if that fails while the game
