@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 
@@ -188,7 +187,7 @@ sealed class Bounty {
         // banner or notice line. Each banner and notice is split on '\n' so multi-line text is
         // checked line by line.
         bool mission = Regex.IsMatch(objective, @"^(capture|deliver|bring in|locate|find) (the )?bounty target(s)?\b|^(bringe?|liefere?|fange?|finde|suche|nimm|schnapp dir) (die |das |den )?(zielperson(en)?|kopfgeldziel(e)?)\b")
-            || new[] { hud.Banner, hud.Notice }.SelectMany(s => s.Split('\n')).Select(Situation.Norm).Any(line => line == "bounty mission started" || line == "kopfgeldmission gestartet" || line == "kopfgeldjagd gestartet");
+            || OnlineSignals.Exact(hud.Banner + "\n" + hud.Notice, new[] { "bounty mission started", "kopfgeldmission gestartet", "kopfgeldjagd gestartet" });
         if (mission) { Pinned = false; return true; }
         // Order matters. The poster-selection prompt wins over the board prompt. The scene hint
         // only moves Find to Open and never moves a step back.
